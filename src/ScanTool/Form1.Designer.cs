@@ -20,7 +20,7 @@ namespace ScanTool
             socketListen.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             this.Text = "ScanTool V1.1";
         }
-        static readonly ushort GETNETINFO = 0x5f;
+        internal static readonly ushort GETNETINFO = 0x5f;
 
         public System.Windows.Forms.Button btnGetNetInfo;
         public System.Windows.Forms.Button btnSetNetInfo;
@@ -91,6 +91,11 @@ namespace ScanTool
                 receThread.Abort();
             }
             btnGetNetInfo.Enabled = false;
+            if (UDPrece1.Client == null)
+            {
+                UDPsend1 = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
+                UDPrece1 = new UdpClient(new IPEndPoint(IPAddress.Any, 5000));
+            }
             receThread = new Thread(RecvThread);
             receThread.IsBackground = true;
             receThread.Start();
@@ -317,8 +322,8 @@ namespace ScanTool
 
                     try
                     {
-                        Close_socket();
                         Stop_thread();
+                        Close_socket();
                         cmd.HideOpaqueLayer();
                         using (SettingNet st = new SettingNet(netinfo))
                         {
