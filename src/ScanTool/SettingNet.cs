@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using IAP_MODULE;
 
@@ -76,32 +77,18 @@ namespace ScanTool
                 Byte[] sendBytes = m_udpclient.MakePack(Form1.GETNETINFO, payload);
                 UDPsend1.Send(sendBytes, sendBytes.Length, new IPEndPoint(IPAddress.Broadcast, 5000));
 
+                // The tips window shows while a thread waits for the answer.
                 Byte[] answer = null;
                 message tips = new message();
-                tips.Show(this);
-                tips.Refresh();
-                try
+                tips.Shown += delegate
                 {
-                    DateTime deadline = DateTime.Now.AddSeconds(3);
-                    UDPrece1.Client.ReceiveTimeout = 3000;
-                    while (answer == null && DateTime.Now < deadline)
+                    new Thread(() =>
                     {
-                        IPEndPoint point = new IPEndPoint(IPAddress.Any, 0);
-                        Byte[] data = UDPrece1.Receive(ref point);
-                        // The answer has LEN 02; our own broadcast comes back too, and is none.
-                        if (m_udpclient.ReadPack(data, Form1.GETNETINFO) && data[4] == 0x02)
-                        {
-                            answer = data;
-                        }
-                    }
-                }
-                catch (SocketException)
-                {
-                }
-                finally
-                {
-                    tips.Close();
-                }
+                        answer = WaitAnswer();
+                        tips.BeginInvoke(new MethodInvoker(tips.Close));
+                    }).Start();
+                };
+                tips.ShowDialog(this);
 
                 if (answer == null)
                 {
@@ -121,6 +108,29 @@ namespace ScanTool
             {
                 MessageBox.Show(this, ex.Message, this.Text);
             }
+        }
+
+        private Byte[] WaitAnswer()
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(3);
+            UDPrece1.Client.ReceiveTimeout = 3000;
+            try
+            {
+                while (DateTime.Now < deadline)
+                {
+                    IPEndPoint point = new IPEndPoint(IPAddress.Any, 0);
+                    Byte[] data = UDPrece1.Receive(ref point);
+                    // The answer has LEN 02; our own broadcast comes back too, and is none.
+                    if (m_udpclient.ReadPack(data, Form1.GETNETINFO) && data[4] == 0x02)
+                    {
+                        return data;
+                    }
+                }
+            }
+            catch (SocketException)
+            {
+            }
+            return null;
         }
 
         private void InitializeComponent()
