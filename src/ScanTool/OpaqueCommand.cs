@@ -43,7 +43,6 @@ namespace ScanTool
                     loading.Image = new Bitmap(16, 16);
                     loading.Size = loading.Image.Size;
                     loading.BackColor = Color.Transparent;
-                    loading.Anchor = AnchorStyles.None;
                     Controls.Add(loading);
                 }
             }

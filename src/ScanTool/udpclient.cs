@@ -13,7 +13,7 @@ namespace ScanTool
         /// </summary>
         public bool ReadPack(Byte[] data, ushort cmd)
         {
-            if (data == null || data.Length < 7 || data[0] != 0xcf || data[4] + 7 != data.Length)
+            if (data.Length < 7 || data[0] != 0xcf || data[4] + 7 != data.Length)
             {
                 return false;
             }
