@@ -140,6 +140,7 @@ namespace ScanTool
 
                 udpclient dssdk = Udpclient;
                 ListViewItem[] items;
+                Interlocked.Exchange(ref m_iShowingTag, 0);
                 lock (m_tags)
                 {
                     if (m_iPageLines == 0)
@@ -183,8 +184,6 @@ namespace ScanTool
                         lsvTags.Items[i].SubItems[4].Text = items[i].SubItems[4].Text;
                     }
                 }
-
-                Interlocked.Exchange(ref m_iShowingTag, 0);
             }
             catch (Exception ex)
             {
