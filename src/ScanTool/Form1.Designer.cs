@@ -23,7 +23,7 @@ namespace ScanTool
         internal static readonly ushort GETNETINFO = 0x5f;
 
         public System.Windows.Forms.Button btnGetNetInfo;
-        public System.Windows.Forms.Button btnSetNetInfo;
+        public System.Windows.Forms.Button btnStop;
         UdpClient UDPsend1 = new UdpClient(new IPEndPoint(IPAddress.Any, 0));
         UdpClient UDPrece1 = new UdpClient(new IPEndPoint(IPAddress.Any, 5000));
 
@@ -104,12 +104,6 @@ namespace ScanTool
             sendThread.Start();
             gudreceThread = 1;
             gudsendThread = 1;
-        }
-
-        private void btnSetNetInfo_Click(object sender, EventArgs e)
-        {
-            sendThread.Abort();
-            receThread.Abort();
         }
 
         private void SendThread()
@@ -356,7 +350,7 @@ namespace ScanTool
             }
         }
 
-        private void btnSetNetInfo_Click_1(object sender, EventArgs e)
+        private void btnStop_Click(object sender, EventArgs e)
         {
             Stop_thread();
             cmd.HideOpaqueLayer();
@@ -398,7 +392,7 @@ namespace ScanTool
         private void InitializeComponent()
         {
             this.btnGetNetInfo = new System.Windows.Forms.Button();
-            this.btnSetNetInfo = new System.Windows.Forms.Button();
+            this.btnStop = new System.Windows.Forms.Button();
             this.lsvTags = new System.Windows.Forms.ListView();
             this.colNum = new System.Windows.Forms.ColumnHeader();
             this.colIP = new System.Windows.Forms.ColumnHeader();
@@ -421,16 +415,16 @@ namespace ScanTool
             this.btnGetNetInfo.UseVisualStyleBackColor = true;
             this.btnGetNetInfo.Click += new System.EventHandler(this.btnGetNetInfo_Click);
             // 
-            // btnSetNetInfo
+            // btnStop
             // 
-            this.btnSetNetInfo.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnSetNetInfo.Location = new System.Drawing.Point(493, 10);
-            this.btnSetNetInfo.Name = "btnSetNetInfo";
-            this.btnSetNetInfo.Size = new System.Drawing.Size(77, 22);
-            this.btnSetNetInfo.TabIndex = 16;
-            this.btnSetNetInfo.Text = "Stop";
-            this.btnSetNetInfo.UseVisualStyleBackColor = true;
-            this.btnSetNetInfo.Click += new System.EventHandler(this.btnSetNetInfo_Click_1);
+            this.btnStop.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnStop.Location = new System.Drawing.Point(493, 10);
+            this.btnStop.Name = "btnStop";
+            this.btnStop.Size = new System.Drawing.Size(77, 22);
+            this.btnStop.TabIndex = 16;
+            this.btnStop.Text = "Stop";
+            this.btnStop.UseVisualStyleBackColor = true;
+            this.btnStop.Click += new System.EventHandler(this.btnStop_Click);
             // 
             // lsvTags
             // 
@@ -510,7 +504,7 @@ namespace ScanTool
             this.Controls.Add(this.panel1);
             this.Controls.Add(this.lsvTags);
             this.Controls.Add(this.btnGetNetInfo);
-            this.Controls.Add(this.btnSetNetInfo);
+            this.Controls.Add(this.btnStop);
             this.Margin = new System.Windows.Forms.Padding(2);
             this.Name = "Form1";
             this.Text = "Form1";

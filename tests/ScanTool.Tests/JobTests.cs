@@ -15,7 +15,7 @@ public class JobTests : IDisposable
 
     public void Dispose()
     {
-        form.btnSetNetInfo.PerformClick();
+        form.btnStop.PerformClick();
         form.UDPrece.Close();
         form.UDPsend.Close();
         form.Dispose();
@@ -58,7 +58,7 @@ public class JobTests : IDisposable
             Assert.False(scan == 0 && PumpUntil(() => form.lsvTags.Items.Count > 2, 6));
             Assert.Contains("1 10.77.0.10 00-1A-2B-3C-4D-01 5000 255.255.255.0 10.77.0.254", Rows());
             Assert.Contains(Rows(), row => row.StartsWith("2 ") && row.Contains(" 00-1A-2B-3C-4D-02 "));
-            form.btnSetNetInfo.PerformClick();
+            form.btnStop.PerformClick();
             Assert.True(form.btnGetNetInfo.Enabled);
         }
     }
