@@ -11,17 +11,6 @@ namespace IAP_MODULE
         {
             InitializeComponent();
         }
-        private void message_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                CenterToParent();
-            }
-            catch (Exception ex)
-            {
-                MessageBox.Show(this, ex.Message, this.Text);
-            }
-        }
 
         private void InitializeComponent()
         {
@@ -44,12 +33,12 @@ namespace IAP_MODULE
             this.Controls.Add(this.label1);
             this.Name = "message";
             this.Text = "Tips";
-            this.Load += new System.EventHandler(this.message_Load_1);
+            this.Load += new System.EventHandler(this.message_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
         }
 
-        private void message_Load_1(object sender, EventArgs e)
+        private void message_Load(object sender, EventArgs e)
         {
             try
             {
