@@ -53,13 +53,13 @@ namespace ScanTool
         private udpclient m_udpclient = new udpclient();
         private Thread receThread;
         private Thread sendThread;
-        private int gudreceThread;
-        private int gudsendThread;
+        private int receThreadStarted;
+        private int sendThreadStarted;
         private int m_iShowingTag;
         private int m_iPageIndex;
         private int m_iInvTagCount;
         private Dictionary<Byte[], NetInfo> m_tags = new Dictionary<Byte[], NetInfo>(1024, new TagCodeCompare());
-        private List<NetInfo> m_tags2 = new List<NetInfo>(1024);
+        private List<NetInfo> m_tagList = new List<NetInfo>(1024);
         private int m_iPageLines = 256;
         private Socket socketListen;
         private ColumnHeader colNum;
@@ -81,11 +81,11 @@ namespace ScanTool
             lock (m_tags)
             {
                 m_tags.Clear();
-                m_tags2.Clear();
+                m_tagList.Clear();
             }
 
 
-            if (gudreceThread == 1 && gudsendThread == 1)
+            if (receThreadStarted == 1 && sendThreadStarted == 1)
             {
                 sendThread.Abort();
                 receThread.Abort();
@@ -102,8 +102,8 @@ namespace ScanTool
             sendThread = new Thread(SendThread);
             sendThread.IsBackground = true;
             sendThread.Start();
-            gudreceThread = 1;
-            gudsendThread = 1;
+            receThreadStarted = 1;
+            sendThreadStarted = 1;
         }
 
         private void SendThread()
@@ -142,7 +142,7 @@ namespace ScanTool
                         Interlocked.Exchange(ref m_iShowingTag, 0);
                         return;
                     }
-                    int iAllCount = m_tags2.Count;
+                    int iAllCount = m_tagList.Count;
                     int iDisplayIndex = m_iPageIndex;
                     int iRemCount = iAllCount - m_iPageIndex;
 
@@ -150,7 +150,7 @@ namespace ScanTool
                     for (int i = 0; i < m_iPageLines && iDisplayIndex < iAllCount;
                         i++, iDisplayIndex++)
                     {
-                        NetInfo netInfo = m_tags2[iDisplayIndex];
+                        NetInfo netInfo = m_tagList[iDisplayIndex];
                         ListViewItem lvi = new ListViewItem((iDisplayIndex + 1).ToString());
                         lvi.Tag = netInfo;
                         lvi.SubItems.Add(new IPAddress(netInfo.device_ip).ToString());
@@ -196,7 +196,7 @@ namespace ScanTool
 
         void RecvThread()
         {
-            String str = GetLocalIp();
+            String localIp = GetLocalIp();
 
             IPEndPoint point = new IPEndPoint(IPAddress.Any, 0);
             while (true)
@@ -205,15 +205,15 @@ namespace ScanTool
                 string ip = point.Address.ToString();
          
 
-                if(!string.Equals(str,ip))
+                if(!string.Equals(localIp,ip))
                 {
                     if (udpclient.ReadPack(data, GETNETINFO))
                     {
-                        Byte[] bytes2 = new Byte[20];
+                        Byte[] netInfoBytes = new Byte[20];
                         if (data.Length >= 7 + 20)
                         {
-                            Buffer.BlockCopy(data, 7, bytes2, 0, 20);
-                            NetInfo netinfo = udpclient.ByteToStructure<NetInfo>(bytes2);
+                            Buffer.BlockCopy(data, 7, netInfoBytes, 0, 20);
+                            NetInfo netinfo = udpclient.ByteToStructure<NetInfo>(netInfoBytes);
 
                             lock (m_tags)
                             {
@@ -226,7 +226,7 @@ namespace ScanTool
                                 {
                                     newNetInfo = new NetInfo(netinfo);
                                     m_tags.Add(netinfo.ip, newNetInfo);
-                                    m_tags2.Add(newNetInfo);
+                                    m_tagList.Add(newNetInfo);
                                     m_iInvTagCount++;
                                 }
                             }
@@ -268,8 +268,8 @@ namespace ScanTool
                         MessageBox.Show(this, "Please enter the read/write ip address ", this.Text);
                         return;
                     }
-                    IPAddress ipServer;
-                    if (!IPAddress.TryParse(ip, out ipServer))
+                    IPAddress ipAddress;
+                    if (!IPAddress.TryParse(ip, out ipAddress))
                     {
                         MessageBox.Show(this, "IP address format error", this.Text);
                         return;
@@ -279,8 +279,8 @@ namespace ScanTool
                         MessageBox.Show(this, "Please enter the read/write ip address", this.Text);
                         return;
                     }
-                    IPAddress gatewayServer;
-                    if (!IPAddress.TryParse(gateway, out gatewayServer))
+                    IPAddress gatewayAddress;
+                    if (!IPAddress.TryParse(gateway, out gatewayAddress))
                     {
                         MessageBox.Show(this, "IP address format error", this.Text);
                         return;
@@ -290,8 +290,8 @@ namespace ScanTool
                         MessageBox.Show(this, "Please enter the read/write ip address", this.Text);
                         return;
                     }
-                    IPAddress netmaskServer;
-                    if (!IPAddress.TryParse(netmask, out netmaskServer))
+                    IPAddress netmaskAddress;
+                    if (!IPAddress.TryParse(netmask, out netmaskAddress))
                     {
                         MessageBox.Show(this, "IP address format error", this.Text);
                         return;
@@ -306,11 +306,11 @@ namespace ScanTool
                         return;
                     }
 
-                    netinfo.device_ip = ipServer.Address;
+                    netinfo.device_ip = ipAddress.Address;
                     netinfo.device_mac = Util.HexArrayFromString(mac.Replace("-", ""));
                     netinfo.device_port = (UInt16)Util.NumberFromString(port);
-                    netinfo.device_netmask = netmaskServer.Address;
-                    netinfo.device_GateWay = gatewayServer.Address;
+                    netinfo.device_netmask = netmaskAddress.Address;
+                    netinfo.device_GateWay = gatewayAddress.Address;
 
 
                     try
