@@ -41,7 +41,6 @@ namespace ScanTool
                 return UDPrece1;
             }
         }
-        private udpclient udpclient = new udpclient();
         public udpclient Udpclient
         {
             get
@@ -132,7 +131,6 @@ namespace ScanTool
                     return;
                 }
 
-                udpclient dssdk = Udpclient;
                 ListViewItem[] items;
                 Interlocked.Exchange(ref m_iShowingTag, 0);
                 lock (m_tags)
@@ -207,13 +205,13 @@ namespace ScanTool
 
                 if(!string.Equals(localIp,ip))
                 {
-                    if (udpclient.ReadPack(data, GETNETINFO))
+                    if (Udpclient.ReadPack(data, GETNETINFO))
                     {
                         Byte[] netInfoBytes = new Byte[20];
                         if (data.Length >= 7 + 20)
                         {
                             Buffer.BlockCopy(data, 7, netInfoBytes, 0, 20);
-                            NetInfo netinfo = udpclient.ByteToStructure<NetInfo>(netInfoBytes);
+                            NetInfo netinfo = Udpclient.ByteToStructure<NetInfo>(netInfoBytes);
 
                             lock (m_tags)
                             {
@@ -243,7 +241,7 @@ namespace ScanTool
             IPHostEntry iPHostEntry = Dns.GetHostEntry(Dns.GetHostName());
             foreach (IPAddress ipaddress in iPHostEntry.AddressList)
             {
-                if (ipaddress.AddressFamily.ToString() == "InterNetwork")
+                if (ipaddress.AddressFamily == AddressFamily.InterNetwork)
                 {
                     localIp = ipaddress.ToString();
                 }
@@ -257,11 +255,11 @@ namespace ScanTool
                 try
                 {
                     NetInfo netinfo = new NetInfo();
-                    string ip = lsvTags.SelectedItems[0].SubItems[1].Text.ToString();
-                    string mac = lsvTags.SelectedItems[0].SubItems[2].Text.ToString();
-                    string port = lsvTags.SelectedItems[0].SubItems[3].Text.ToString();
-                    string netmask = lsvTags.SelectedItems[0].SubItems[4].Text.ToString();
-                    string gateway = lsvTags.SelectedItems[0].SubItems[5].Text.ToString();
+                    string ip = lsvTags.SelectedItems[0].SubItems[1].Text;
+                    string mac = lsvTags.SelectedItems[0].SubItems[2].Text;
+                    string port = lsvTags.SelectedItems[0].SubItems[3].Text;
+                    string netmask = lsvTags.SelectedItems[0].SubItems[4].Text;
+                    string gateway = lsvTags.SelectedItems[0].SubItems[5].Text;
 
                     if (ip.Length == 0)
                     {
